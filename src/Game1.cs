@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -297,12 +296,13 @@ namespace Scavenger
                 // loaded in LoadContent.
                 sg = CellMatches[aTmpCell] + rnd.Next(1, 4).ToString();
             }
-            // About 17% of wall cells (values 83 to 99 out of 0 to 99) get an overlay on levelO.
+            // About 17% of wall cells (values 83 to 99 out of 0 to 99) get an overlay, RD1 to RD3,
+            // on levelO.
             // The overlay index is looked up by name, so a name with no loaded sprite gives -1,
             // and Draw skips it.
             if (rnd.Next(0, 100) >= 83)
             {
-                levelO[x, y] = SpriteListID.IndexOf("leveltilesets\\iron\\RD" + rnd.Next(1, LVLHACK_EVOBY));
+                levelO[x, y] = SpriteListID.IndexOf("leveltilesets\\iron\\RD" + rnd.Next(1, 4));
             }
             // If the pattern has no entry, sg stays empty and IndexOf looks up the bare folder
             // name. That name is never registered, so the cell becomes -1, which is treated as
@@ -681,10 +681,8 @@ namespace Scavenger
                         if (tType == "flair\\flair1")
                         {
                             Used = true;
-                            int RandomFlair = 0;
-                            // This condition can never be true, so RandomFlair stays 0 and every
-                            // flair1 cell becomes flair0.
-                            while (RandomFlair < 0 && RandomFlair >= 5)
+                            int RandomFlair = -1;
+                            while (RandomFlair < 0 || RandomFlair >= 5)
                             {
                                 RandomFlair = rnd.Next(0, 5);
                             }
@@ -1274,8 +1272,7 @@ namespace Scavenger
 
             // Perform key actions
             KeyboardState tState = Keyboard.GetState();
-            // Compares with oldState so holding E counts once. This relies on oldState being
-            // refreshed elsewhere; if it is not, E repeats every frame.
+            // Compares with oldState so holding E counts once.
             if (tState.IsKeyDown(Keys.E) && !oldState.IsKeyDown(Keys.E))
             {
                 // Each spin costs 50 scrap. It is refused while already spinning or once every
@@ -1290,6 +1287,7 @@ namespace Scavenger
                     tmpEvoCtr = 1f;
                 }
             }
+            oldState = tState;
             // FwdLock blocks forward thrust until W has been released.
             if (FwdLock) if (!wKeyD) FwdLock = false;
             if (FwdLock && wKeyD) wKeyD = false;
@@ -1437,6 +1435,7 @@ namespace Scavenger
             // Unlock level doors, enemies
             Vector2 tLocation = ShipLocation();
             cMovSprite tSprite = null;
+            DisplayLockWarning = 0;
             for (int x = (int)tLocation.X - 2; x <= (int)tLocation.X + 2; x++)
             {
                 for (int y = (int)tLocation.Y - 2; y <= (int)tLocation.Y + 2; y++)
@@ -1709,12 +1708,11 @@ namespace Scavenger
         private void DrawScrollBar(Vector3 BarDetails, Color aColor, int BarSize)
         {
             int ScreenP = ScreenWidth / 4 * 3;
-            // Z is a 0 to 100 percentage. At 50% on a 64-pixel bar, 31 slices are drawn, plus one
-            // more because the loop includes its end value.
+            // Z is a 0 to 100 percentage. At 50% on a 64-pixel bar, 31 slices are drawn.
             int BarLvl = (int)(BarDetails.Z / 100 * (BarSize - 2));
             spriteBatch.Draw(GetSprite("ui\\scrollborder" + BarSize), new Vector2(ScreenP + (int)BarDetails.X, (int)BarDetails.Y),
                             null, Color.White, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0.42f);
-            for (int i = 0; i <= BarLvl; i++)
+            for (int i = 0; i < BarLvl; i++)
                 spriteBatch.Draw(GetSprite("ui\\scrollslice"), new Vector2(ScreenP + (int)BarDetails.X + 1 + i, (int)BarDetails.Y + 1),
                             null, aColor, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0.41f);
         }
