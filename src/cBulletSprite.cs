@@ -10,7 +10,6 @@ namespace Scavenger
     public class cBulletSprite
     {
         public Game1 Game;
-        public cSprite Ship;
         public Texture2D Texture;
 
         // Level pixels
@@ -27,7 +26,6 @@ namespace Scavenger
         public cBulletSprite(Game1 game, cSprite ship, Texture2D texture)
         {
             Game = game;
-            Ship = ship;
             Texture = texture;
             Position = ship.Position - game.ScreenCoord;
             Direction = ship.Direction;

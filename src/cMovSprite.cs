@@ -10,7 +10,6 @@ namespace Scavenger
     public class cMovSprite
     {
         public Game1 Game;
-        public cSprite Ship;
         public Texture2D Texture;
         public string TextureDesc;
 
@@ -39,7 +38,6 @@ namespace Scavenger
         public cMovSprite(Game1 game, cSprite ship, Texture2D texture, string textureDesc)
         {
             Game = game;
-            Ship = ship;
             Texture = texture;
             TextureDesc = textureDesc;
         }
