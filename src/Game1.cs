@@ -1720,7 +1720,7 @@ namespace Scavenger
         // Returns if the player is fully upgraded
         private bool MaxEvo()
         {
-            return lvlHack == 3 && lvlDrill == 3 && lvlShield == 3 && lvlTracks == 1 && lvlHull == 3 && lvlRepair == 1;
+            return lvlHack == LVLHACK_MAX && lvlDrill == LVLDRILL_MAX && lvlShield == LVLSHIELD_MAX && lvlTracks == LVLTRACKS_MAX && lvlHull == LVLHULL_MAX && lvlRepair == LVLREPAIR_MAX;
         }
         #endregion
 
@@ -1847,12 +1847,12 @@ namespace Scavenger
 
                         switch (EvolvePicked)
                         {
-                            case 0: level = lvlHack; if (level == 3) Pick = false; break;
-                            case 1: level = lvlDrill; if (level == 3) Pick = false; break;
-                            case 2: level = lvlShield; if (level == 3) Pick = false; break;
-                            case 3: level = lvlTracks; if (level == 1) Pick = false; break;
-                            case 4: level = lvlHull; if (level == 3) Pick = false; break;
-                            case 5: level = lvlRepair; if (level == 1) Pick = false; break;
+                            case 0: level = lvlHack; if (level == LVLHACK_MAX) Pick = false; break;
+                            case 1: level = lvlDrill; if (level == LVLDRILL_MAX) Pick = false; break;
+                            case 2: level = lvlShield; if (level == LVLSHIELD_MAX) Pick = false; break;
+                            case 3: level = lvlTracks; if (level == LVLTRACKS_MAX) Pick = false; break;
+                            case 4: level = lvlHull; if (level == LVLHULL_MAX) Pick = false; break;
+                            case 5: level = lvlRepair; if (level == LVLREPAIR_MAX) Pick = false; break;
                         }
                     }
                     // Upgrade as approriate
@@ -1864,8 +1864,8 @@ namespace Scavenger
                         case 0: sbvHack = (int)MathHelper.Clamp(sbvHack + LVLHACK_EVOBY, 0, 100);
                             if (sbvHack >= 100)
                             {
-                                lvlHack = (int)MathHelper.Clamp(lvlHack + 1, 0, 3);
-                                if (lvlHack != 3) sbvHack = 0;
+                                lvlHack = (int)MathHelper.Clamp(lvlHack + 1, 0, LVLHACK_MAX);
+                                if (lvlHack != LVLHACK_MAX) sbvHack = 0;
                                 if (lvlHack == 1) ShipSprite.SetTextureLayer(LAYER_HACK1, "bots\\arm_hack");
                                 if (lvlHack == 2) ShipSprite.SetTextureLayer(LAYER_HACK2, "bots\\arm_hack");
                                 if (lvlHack == 3) ShipSprite.SetTextureLayer(LAYER_HACK3, "bots\\arm_hack");
@@ -1878,8 +1878,8 @@ namespace Scavenger
                         case 1: sbvDrill = (int)MathHelper.Clamp(sbvDrill + LVLDRILL_EVOBY, 0, 100);
                             if (sbvDrill >= 100)
                             {
-                                lvlDrill = (int)MathHelper.Clamp(lvlDrill + 1, 0, 3);
-                                if (lvlDrill != 3) sbvDrill = 0;
+                                lvlDrill = (int)MathHelper.Clamp(lvlDrill + 1, 0, LVLDRILL_MAX);
+                                if (lvlDrill != LVLDRILL_MAX) sbvDrill = 0;
                                 if (lvlDrill == 1) ShipSprite.SetTextureLayer(LAYER_DRILL1, "bots\\arm_drill");
                                 if (lvlDrill == 2) ShipSprite.SetTextureLayer(LAYER_DRILL2, "bots\\arm_drill");
                                 if (lvlDrill == 3) ShipSprite.SetTextureLayer(LAYER_DRILL3, "bots\\arm_drill");
@@ -1890,8 +1890,8 @@ namespace Scavenger
                         case 2: sbvShield = (int)MathHelper.Clamp(sbvShield + LVLSHIELD_EVOBY, 0, 100);
                             if (sbvShield >= 100)
                             {
-                                lvlShield = (int)MathHelper.Clamp(lvlShield + 1, 0, 3);
-                                if (lvlShield != 3) sbvShield = 0;
+                                lvlShield = (int)MathHelper.Clamp(lvlShield + 1, 0, LVLSHIELD_MAX);
+                                if (lvlShield != LVLSHIELD_MAX) sbvShield = 0;
                                 if (lvlShield == 1) ShipSprite.SetTextureLayer(LAYER_LASER, "bots\\arm_gun");
                                 LastUpgradeText = "LEVEL " + lvlShield + " AUTOTURRET";
                                 ShowUpgrade = true;
@@ -1900,8 +1900,8 @@ namespace Scavenger
                         case 3: sbvTracks = (int)MathHelper.Clamp(sbvTracks + LVLTRACKS_EVOBY, 0, 100);
                             if (sbvTracks >= 100)
                             {
-                                lvlTracks = (int)MathHelper.Clamp(lvlTracks + 1, 0, 1);
-                                if (lvlTracks != 1) sbvTracks = 0;
+                                lvlTracks = (int)MathHelper.Clamp(lvlTracks + 1, 0, LVLTRACKS_MAX);
+                                if (lvlTracks != LVLTRACKS_MAX) sbvTracks = 0;
                                 LastUpgradeText = "LEVEL " + lvlTracks + " HAZARD TRACKS";
                                 ShowUpgrade = true;
                                 tmpEvoCtr = 3;
@@ -1909,8 +1909,8 @@ namespace Scavenger
                         case 4: sbvHull = (int)MathHelper.Clamp(sbvHull + LVLHULL_EVOBY, 0, 100);
                             if (sbvHull >= 100)
                             {
-                                lvlHull = (int)MathHelper.Clamp(lvlHull + 1, 0, 3);
-                                if (lvlHull != 3) sbvHull = 0;
+                                lvlHull = (int)MathHelper.Clamp(lvlHull + 1, 0, LVLHULL_MAX);
+                                if (lvlHull != LVLHULL_MAX) sbvHull = 0;
                                 // Each hull level raises the maximum and fully heals the ship.
                                 if (lvlHull == 1) MaxHealth = 75;
                                 if (lvlHull == 2) MaxHealth = 85;
@@ -1923,8 +1923,8 @@ namespace Scavenger
                         case 5: sbvRepair = (int)MathHelper.Clamp(sbvRepair + LVLREPAIR_EVOBY, 0, 100);
                             if (sbvRepair >= 100)
                             {
-                                lvlRepair = (int)MathHelper.Clamp(lvlRepair + 1, 0, 1);
-                                if (lvlRepair != 1) sbvRepair = 0;
+                                lvlRepair = (int)MathHelper.Clamp(lvlRepair + 1, 0, LVLREPAIR_MAX);
+                                if (lvlRepair != LVLREPAIR_MAX) sbvRepair = 0;
                                 if (lvlRepair == 1) ShipSprite.SetTextureLayer(LAYER_SRS, "bots\\arm_regen");
                                 LastUpgradeText = "LEVEL " + lvlRepair + " SELF REPAIR";
                                 ShowUpgrade = true;
@@ -2169,12 +2169,12 @@ namespace Scavenger
                 string aLvlText = "";
                 switch (i)
                 {
-                    case 0: aLvl = lvlHack; if (aLvl == 3) aLvlText = "LEVEL MAX"; else aLvlText = "LEVEL " + aLvl; break;
-                    case 1: aLvl = lvlDrill; if (aLvl == 3) aLvlText = "LEVEL MAX"; else aLvlText = "LEVEL " + aLvl; break;
-                    case 2: aLvl = lvlShield; if (aLvl == 3) aLvlText = "LEVEL MAX"; else aLvlText = "LEVEL " + aLvl; break;
-                    case 3: aLvl = lvlTracks; if (aLvl == 1) aLvlText = "LEVEL MAX"; else aLvlText = "LEVEL " + aLvl; break;
-                    case 4: aLvl = lvlHull; if (aLvl == 3) aLvlText = "LEVEL MAX"; else aLvlText = "LEVEL " + aLvl; break;
-                    case 5: aLvl = lvlRepair; if (aLvl == 1) aLvlText = "LEVEL MAX"; else aLvlText = "LEVEL " + aLvl; break;
+                    case 0: aLvl = lvlHack; if (aLvl == LVLHACK_MAX) aLvlText = "LEVEL MAX"; else aLvlText = "LEVEL " + aLvl; break;
+                    case 1: aLvl = lvlDrill; if (aLvl == LVLDRILL_MAX) aLvlText = "LEVEL MAX"; else aLvlText = "LEVEL " + aLvl; break;
+                    case 2: aLvl = lvlShield; if (aLvl == LVLSHIELD_MAX) aLvlText = "LEVEL MAX"; else aLvlText = "LEVEL " + aLvl; break;
+                    case 3: aLvl = lvlTracks; if (aLvl == LVLTRACKS_MAX) aLvlText = "LEVEL MAX"; else aLvlText = "LEVEL " + aLvl; break;
+                    case 4: aLvl = lvlHull; if (aLvl == LVLHULL_MAX) aLvlText = "LEVEL MAX"; else aLvlText = "LEVEL " + aLvl; break;
+                    case 5: aLvl = lvlRepair; if (aLvl == LVLREPAIR_MAX) aLvlText = "LEVEL MAX"; else aLvlText = "LEVEL " + aLvl; break;
                 }
                 // This text is drawn in back-buffer pixels after scaling, so the positions are
                 // fixed for a 960-wide screen. Rows are 54 pixels apart, which is three times the
