@@ -236,10 +236,10 @@ namespace Scavenger
         // Gets the image ID
         public Texture2D GetSprite(string ID)
         {
-            int ID2 = SpriteListID.IndexOf(ID);
-            if (ID2 >= 0)
+            int Index = SpriteListID.IndexOf(ID);
+            if (Index >= 0)
             {
-                return SpriteList[ID2];
+                return SpriteList[Index];
             }
             else return null;
         }
@@ -288,13 +288,13 @@ namespace Scavenger
         // Get tile
         private int SetCellGeometry(int x, int y)
         {
-            string sg = "";
+            string tTileName = "";
             string aTmpCell = GetNearbyCellPattern(x, y, AT_UDLR);
             if (CellMatches.ContainsKey(aTmpCell))
             {
                 // rnd.Next(1, 4) returns 1 to 3, matching the three variants of each tile family
                 // loaded in LoadContent.
-                sg = CellMatches[aTmpCell] + rnd.Next(1, 4).ToString();
+                tTileName = CellMatches[aTmpCell] + rnd.Next(1, 4).ToString();
             }
             // About 17% of wall cells (values 83 to 99 out of 0 to 99) get an overlay, RD1 to RD3,
             // on levelO.
@@ -304,10 +304,10 @@ namespace Scavenger
             {
                 levelO[x, y] = SpriteListID.IndexOf("leveltilesets\\iron\\RD" + rnd.Next(1, 4));
             }
-            // If the pattern has no entry, sg stays empty and IndexOf looks up the bare folder
-            // name. That name is never registered, so the cell becomes -1, which is treated as
-            // floor for drawing and collision.
-            return SpriteListID.IndexOf(@"leveltilesets\iron\" + sg);
+            // If the pattern has no entry, tTileName stays empty and IndexOf looks up the bare
+            // folder name. That name is never registered, so the cell becomes -1, which is treated
+            // as floor for drawing and collision.
+            return SpriteListID.IndexOf(@"leveltilesets\iron\" + tTileName);
         }
 
         // Is an object near the player
@@ -518,11 +518,11 @@ namespace Scavenger
                 int tmpY = rnd.Next(0, levelWidth);
                 int tqX = levelWidth / 4;
                 int tqY = levelHeight / 4;
-                bool Tmp1 = true;
+                bool OutsideStart = true;
                 // Keeps orbs out of the top-left start area. Room offset 5 plus the quarter map
                 // (37) plus 4 gives tiles below 41 on both axes.
-                if (tmpX < tqX + 4 && tmpY < tqY + 4) Tmp1 = false;
-                if (level[tmpX, tmpY] == 0 && Tmp1)
+                if (tmpX < tqX + 4 && tmpY < tqY + 4) OutsideStart = false;
+                if (level[tmpX, tmpY] == 0 && OutsideStart)
                 {
                     level[tmpX, tmpY] = SpriteListID.IndexOf("enemies\\evilorb");
                     aCount++;
@@ -537,9 +537,9 @@ namespace Scavenger
                 int tmpY = rnd.Next(0, levelWidth);
                 int tqX = levelWidth / 4;
                 int tqY = levelHeight / 4;
-                bool Tmp1 = true;
-                if (tmpX < tqX + 4 && tmpY < tqY + 4) Tmp1 = false;
-                if (level[tmpX, tmpY] == 0 && Tmp1)
+                bool OutsideStart = true;
+                if (tmpX < tqX + 4 && tmpY < tqY + 4) OutsideStart = false;
+                if (level[tmpX, tmpY] == 0 && OutsideStart)
                 {
                     // The counter is incremented before use, so the logs placed are audio01 to
                     // audio09. audio10 only comes from block marker pixels.
@@ -560,15 +560,15 @@ namespace Scavenger
                 // Rubble strength rises with distance from the start corner: 3 far, 2 and 1
                 // nearer, and none in the start square. With 150 tiles, the bands end at 41, 78
                 // and 115.
-                int Tmp2 = 3;
-                if (tmpX < tqX * 3 + 4 && tmpY < tqY * 3 + 4) Tmp2 = 2;
-                if (tmpX < tqX * 2 + 4 && tmpY < tqY * 2 + 4) Tmp2 = 1;
-                if (tmpX < tqX + 4 && tmpY < tqY + 4) Tmp2 = 0;
+                int RubbleLevel = 3;
+                if (tmpX < tqX * 3 + 4 && tmpY < tqY * 3 + 4) RubbleLevel = 2;
+                if (tmpX < tqX * 2 + 4 && tmpY < tqY * 2 + 4) RubbleLevel = 1;
+                if (tmpX < tqX + 4 && tmpY < tqY + 4) RubbleLevel = 0;
                 
 
-                if (level[tmpX, tmpY] == 0 && level[tmpX + 1, tmpY] == 0 && level[tmpX, tmpY + 1] == 0 && level[tmpX + 1, tmpY + 1] == 0 && Tmp2 > 0)
+                if (level[tmpX, tmpY] == 0 && level[tmpX + 1, tmpY] == 0 && level[tmpX, tmpY + 1] == 0 && level[tmpX + 1, tmpY + 1] == 0 && RubbleLevel > 0)
                 {
-                    level[tmpX, tmpY] = SpriteListID.IndexOf("rubble" + Tmp2);
+                    level[tmpX, tmpY] = SpriteListID.IndexOf("rubble" + RubbleLevel);
                     // All four cells share one index so the placement pass spawns a drillable
                     // sprite on each of them.
                     level[tmpX + 1, tmpY] = level[tmpX, tmpY];
@@ -588,9 +588,9 @@ namespace Scavenger
                 int tmpY = rnd.Next(0, levelWidth);
                 int tqX = levelWidth / 4;
                 int tqY = levelHeight / 4;
-                bool Tmp1 = true;
-                if (tmpX < tqX + 4 && tmpY < tqY + 4) Tmp1 = false;
-                if (level[tmpX, tmpY] == 0 && level[tmpX + 1, tmpY] == 0 && level[tmpX, tmpY + 1] == 0 && level[tmpX + 1, tmpY + 1] == 0 && Tmp1)
+                bool OutsideStart = true;
+                if (tmpX < tqX + 4 && tmpY < tqY + 4) OutsideStart = false;
+                if (level[tmpX, tmpY] == 0 && level[tmpX + 1, tmpY] == 0 && level[tmpX, tmpY + 1] == 0 && level[tmpX + 1, tmpY + 1] == 0 && OutsideStart)
                 {
                     level[tmpX, tmpY] = SpriteListID.IndexOf("flair\\flair1");
                     level[tmpX + 1, tmpY] = SpriteListID.IndexOf("flair\\flair2");
@@ -1836,7 +1836,7 @@ namespace Scavenger
                     Tickers[TICK_EVOSTEP2] = TotalElapsed;
                     this.EvolveStep = 2;
                     bool Pick = false;
-                    int level = 0;
+                    int tLevel = 0;
 
                     // Retries until it finds a track that is not at max. Update's MaxEvo check
                     // keeps this loop from spinning forever.
@@ -1847,12 +1847,12 @@ namespace Scavenger
 
                         switch (EvolvePicked)
                         {
-                            case 0: level = lvlHack; if (level == LVLHACK_MAX) Pick = false; break;
-                            case 1: level = lvlDrill; if (level == LVLDRILL_MAX) Pick = false; break;
-                            case 2: level = lvlShield; if (level == LVLSHIELD_MAX) Pick = false; break;
-                            case 3: level = lvlTracks; if (level == LVLTRACKS_MAX) Pick = false; break;
-                            case 4: level = lvlHull; if (level == LVLHULL_MAX) Pick = false; break;
-                            case 5: level = lvlRepair; if (level == LVLREPAIR_MAX) Pick = false; break;
+                            case 0: tLevel = lvlHack; if (tLevel == LVLHACK_MAX) Pick = false; break;
+                            case 1: tLevel = lvlDrill; if (tLevel == LVLDRILL_MAX) Pick = false; break;
+                            case 2: tLevel = lvlShield; if (tLevel == LVLSHIELD_MAX) Pick = false; break;
+                            case 3: tLevel = lvlTracks; if (tLevel == LVLTRACKS_MAX) Pick = false; break;
+                            case 4: tLevel = lvlHull; if (tLevel == LVLHULL_MAX) Pick = false; break;
+                            case 5: tLevel = lvlRepair; if (tLevel == LVLREPAIR_MAX) Pick = false; break;
                         }
                     }
                     // Upgrade as approriate
