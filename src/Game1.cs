@@ -348,12 +348,9 @@ namespace Scavenger
 
         private void FillInGeometry()
         {
-            int loww, lowh;
-            loww = level.GetLength(0);
-            lowh = level.GetLength(1);
-            for (int aTmpX = 0; aTmpX < loww; aTmpX++)
+            for (int aTmpX = 0; aTmpX < levelWidth; aTmpX++)
             {
-                for (int aTmpY = 0; aTmpY < lowh; aTmpY++)
+                for (int aTmpY = 0; aTmpY < levelHeight; aTmpY++)
                 {
                     // Only plain wall cells (value 1) get a tile-set texture. Cells already
                     // holding sprite indices (doors, logs, orbs) keep those values.
@@ -430,8 +427,6 @@ namespace Scavenger
                     // Random.Next excludes its upper bound, so random rooms are drawn from 0 to
                     // Count-2. The last block is reserved for the corner room.
                     int tmpNum = rnd.Next(0, BlockList.Count - 1);
-
-                    tmpNum = rnd.Next(0, BlockList.Count - 1);
                     if (tmpX == 4 && tmpY == 4)
                     {
                         // The bottom-right room of the 5x5 grid always uses the last block.
@@ -1271,9 +1266,8 @@ namespace Scavenger
             bool wKeyD = state.IsKeyDown(Keys.W);
 
             // Perform key actions
-            KeyboardState tState = Keyboard.GetState();
             // Compares with oldState so holding E counts once.
-            if (tState.IsKeyDown(Keys.E) && !oldState.IsKeyDown(Keys.E))
+            if (state.IsKeyDown(Keys.E) && !oldState.IsKeyDown(Keys.E))
             {
                 // Each spin costs 50 scrap. It is refused while already spinning or once every
                 // track is maxed, since the picker loop would never end at full upgrades.
@@ -1287,7 +1281,7 @@ namespace Scavenger
                     tmpEvoCtr = 1f;
                 }
             }
-            oldState = tState;
+            oldState = state;
             // FwdLock blocks forward thrust until W has been released.
             if (FwdLock) if (!wKeyD) FwdLock = false;
             if (FwdLock && wKeyD) wKeyD = false;
@@ -1299,8 +1293,8 @@ namespace Scavenger
             if (GamePad.GetState(PlayerIndex.One).ThumbSticks.Left.X < 0) ShipSprite.Direction -= MathHelper.Clamp(Math.Abs(GamePad.GetState(PlayerIndex.One).ThumbSticks.Left.X / 10), 0.001f, 0.1f);
             if (GamePad.GetState(PlayerIndex.One).ThumbSticks.Left.X > 0) ShipSprite.Direction += MathHelper.Clamp(Math.Abs(GamePad.GetState(PlayerIndex.One).ThumbSticks.Left.X / 10), 0.001f, 0.1f);
             // key rotation
-            if (aKeyD != false) ShipSprite.Direction -= MathHelper.Clamp(Math.Abs(-0.05f), 0.001f, 0.1f);
-            if (dKeyD != false) ShipSprite.Direction += MathHelper.Clamp(Math.Abs(0.05f), 0.001f, 0.1f);
+            if (aKeyD != false) ShipSprite.Direction -= 0.05f;
+            if (dKeyD != false) ShipSprite.Direction += 0.05f;
 
             // Movement
             CheckCollision();
@@ -1834,7 +1828,7 @@ namespace Scavenger
                 if (Tickers[TICK_EVOSTEP1] + 0.75f < TotalElapsed && EvolveStep == 1)
                 {
                     Tickers[TICK_EVOSTEP2] = TotalElapsed;
-                    this.EvolveStep = 2;
+                    EvolveStep = 2;
                     bool Pick = false;
                     int tLevel = 0;
 
@@ -1957,7 +1951,7 @@ namespace Scavenger
             // Let's scale these up
             GraphicsDevice.SetRenderTarget(null);
             // The low-resolution frame is drawn at 3x scale onto the back buffer.
-            imageFrame = (Texture2D)renderTarget;
+            imageFrame = renderTarget;
             GraphicsDevice.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.DarkSlateBlue, 1f, 0);
             // Prepare sprite batch with our shiny pixel filtering on the scaled textures
             spriteBatch.Begin(SpriteSortMode.FrontToBack, null, SamplerState.PointClamp, null, null);
@@ -2185,8 +2179,8 @@ namespace Scavenger
             // Draw showupgrade message
             if (ShowUpgrade)
             {
-                // Multiplies by 3 to match the upgrade notifier's position after scaling.
-                Vector2 tPos = new Vector2(64, (ScreenHeight / 2)) * 3;
+                // Scales by IM_SCALE to match the upgrade notifier's position after scaling.
+                Vector2 tPos = new Vector2(64, (ScreenHeight / 2)) * IM_SCALE;
                 tPos.X += 40;
                 tPos.Y += 65;
                 spriteBatch.DrawString(fntAcknowledge, LastUpgradeText,tPos,Color.Red,0,Vector2.Zero,1f,SpriteEffects.None,1f);
