@@ -1794,9 +1794,8 @@ namespace Scavenger
             int stX = ScreenWidth / 4 * 3;
             for (int i = 0; i < 6; i++)
             {
-                // LVLHACK_EVOBY (18) is used here as the row spacing for the upgrade bars, not as
-                // an upgrade amount.
-                Vector3 tUpg = new Vector3(24, 54 + i * LVLHACK_EVOBY, 100);
+                // The upgrade bars are 18 pixels apart.
+                Vector3 tUpg = new Vector3(24, 54 + i * 18, 100);
 
                 string tUpgImg = "";
                 switch (i)
@@ -1821,7 +1820,7 @@ namespace Scavenger
                     aColor = new Color(rnd.Next(0,255), rnd.Next(0,255), rnd.Next(0,255));
                 }
                 if (EvolveStep == 2) aPos = EvolvePicked;
-                Vector2 pPos = new Vector2(24, 54 + aPos * LVLHACK_EVOBY);
+                Vector2 pPos = new Vector2(24, 54 + aPos * 18);
                 spriteBatch.Draw(GetSprite("ui\\select"), new Vector2(stX + pPos.X - 19, pPos.Y - 10), null, aColor, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0.45f);
                 // The upgrade spin runs inside Draw. Step 1 flashes random rows for 0.75 seconds,
                 // then one upgrade that is not maxed is picked and applied.
