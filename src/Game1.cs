@@ -184,7 +184,7 @@ namespace Scavenger
             strNameParts = aName.Split('\\');
             return strNameParts[strNameParts.Count() - 1];
         }
-        // Get name destination from the path string
+        // Get the two-letter type prefix of the name
         private string GetElementType(string aName)
         {
             return GetElementName(aName).Substring(0, 2);
